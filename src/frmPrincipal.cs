@@ -387,8 +387,8 @@ namespace Herramienta_Soporte
 			Application.DoEvents();
 			System.Threading.Thread.Sleep(1000);
 			var screenSize = Screen.FromControl(this).Bounds;
-			// 16 bits per pixel keeps the stored PNG smaller at the cost of colour depth.
-			var captura = new Bitmap(screenSize.Width, screenSize.Height, PixelFormat.Format16bppRgb555);
+			// 24 bits per pixel: a format every graphics library can draw into.
+			var captura = new Bitmap(screenSize.Width, screenSize.Height, PixelFormat.Format24bppRgb);
 			var g = Graphics.FromImage(captura);
 			g.CopyFromScreen(Point.Empty, Point.Empty, screenSize.Size);
 

@@ -112,10 +112,12 @@ namespace Modelo.Configuracion
  
 
         public static void leerDbconfig() {
-            // Cleared first so that if the file is missing or incomplete, the flag stays false and
-            // the next property read tries the whole load again.
+            // Cleared first, values included, so that if the file is missing or incomplete, the flag
+            // stays false and the next property read tries the whole load again.
             inicializado = false;
             ContenidoFichero = null;
+            _instanciaBD = _puertoBD = _usuarioBD = _contrasenaBD = _maxrec = _maxrecexp = _maxreccontacto = null;
+            _autenticacionWindows = false;
             string FichConfig = Path.Combine(Herramienta_Soporte.Requisitos.InfoMN.RutaProgramaWorkingDirectory, "dbconfig.ini");
             if (!File.Exists(FichConfig)) throw new Exception(string.Format("El fichero '{0}' no existe", FichConfig));
             // Encoding.Default is the system ANSI code page, not UTF-8.

@@ -9,7 +9,6 @@ using Herramienta_Soporte.Auxiliar;
 using Herramienta_Soporte.Modelo.Configuracion;
 using Herramienta_Soporte.Modelo.Factorias;
 using System.Configuration;
-using Herramienta_Soporte.Logs;
 
 namespace Herramienta_Soporte.Requisitos.Generales
 {

@@ -82,7 +82,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 					}
 					else if (dt.Rows.Count > 1)
 					{
-						respuesta.Resultado = Herramienta_Soporte.Requisitos.Resultado.ADVERTENCIA;
+						respuesta.Resultado = Herramienta_Soporte.Resultado.ADVERTENCIA;
 						respuesta.Mensaje = "Alguna empresa tiene más de 1 definición en config";
 						respuesta.InfoLog += string.Format("Empresa {0} ({1} filas)", numempresa, dt.Rows.Count) + Environment.NewLine;
 					}

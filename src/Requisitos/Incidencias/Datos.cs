@@ -1,7 +1,6 @@
 using Herramienta_Soporte.Modelo.Configuracion;
 using Herramienta_Soporte.Modelo.Factorias;
 using Herramienta_Soporte.Requisitos.Generales;
-using Herramienta_Soporte.Utilidades;
 using System;
 using System.Collections.Generic;
 using System.Data;
