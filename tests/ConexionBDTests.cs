@@ -1,0 +1,36 @@
+using System.Linq;
+using Herramienta_Soporte.Modelo.Configuracion;
+using Herramienta_Soporte.Modelo.Factorias;
+using Herramienta_Soporte.Requisitos;
+using Herramienta_Soporte.Requisitos.Generales;
+using Xunit;
+
+namespace Herramienta_Soporte.Tests
+{
+	public class ConexionBDTests
+	{
+		[Fact]
+		public void ConexionBD_CompruebaElServidorYCorrigeElIdioma()
+		{
+			using (var servidor = new ServidorSql())
+			{
+				var filas = new ConexionBD().Comprobar().Where(f => f != null).ToList();
+				Assert.Equal(new[] { "dbconfig.ini", "Conexión a base de datos", "Idioma del usuario de base de datos", "BD Online", "Bases de datos WelleTo", "SQL Versión y Espacio libre" }, filas.Select(f => f.Descripción));
+				Assert.Equal(Resultado.OK, filas[1].Resultado);
+				Assert.Equal(Resultado.ERROR, filas[2].Resultado);
+				Assert.Equal("El idioma del usuario soporte está en us_english", filas[2].Mensaje);
+				Assert.Equal(Resultado.ERROR, filas[3].Resultado);
+				Assert.StartsWith("Historico (OFFLINE-MULTI_USER)", filas[3].Detalle);
+				Assert.Equal(Resultado.OK, filas[4].Resultado);
+				Assert.Contains("Empresa 2: 0 filas", filas[4].Detalle);
+				Assert.True(InfoMN.BDWelleToCorrectas);
+				Assert.Equal(Resultado.OK, filas[5].Resultado);
+				Assert.StartsWith("15.0.2000.5 (RTM) Express", filas[5].Detalle);
+
+				string log = null;
+				filas[2].Corregir(ref log);
+				Assert.Equal("Español", ConexionSql.lectura(ObtenerConfiguracion.ConnectionString("master"), "SELECT @@LANGUAGE").Rows[0][0]);
+			}
+		}
+	}
+}

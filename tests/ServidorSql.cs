@@ -1,0 +1,67 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Herramienta_Soporte.Auxiliar;
+
+namespace Herramienta_Soporte.Tests
+{
+	/// <summary>
+	/// The SQL Server stand-in (stubs/sqlserver.py) on a free port, with the databases of
+	/// tests/data, a dbconfig.ini for it in the program's folder and the reports connection
+	/// string pointing at it. Dispose stops it.
+	/// </summary>
+	public class ServidorSql : IDisposable
+	{
+		public static readonly string Raiz = BuscarRaiz();
+		public readonly Entorno Entorno = new Entorno();
+		readonly Process proceso;
+
+		static string BuscarRaiz()
+		{
+			string carpeta = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(carpeta, "stubs", "sqlserver.py")))
+				carpeta = Path.GetDirectoryName(carpeta.TrimEnd('/'));
+			return carpeta;
+		}
+
+		public static int PuertoLibre()
+		{
+			var escucha = new TcpListener(IPAddress.Loopback, 0);
+			escucha.Start();
+			int puerto = ((IPEndPoint)escucha.LocalEndpoint).Port;
+			escucha.Stop();
+			return puerto;
+		}
+
+		public ServidorSql()
+		{
+			int puerto = PuertoLibre();
+			string datos = Path.Combine(Raiz, "tests", "data");
+			string argumentos = string.Format("stubs/sqlserver.py --port {0} --data \"{1}\" {2}/login.sql {2}/comun.sql advAboUsu1:{2}/empresa.sql advAboUsu2:{2}/empresa.sql {2}/empresas.sql HerramientaSoporte:src/App_Data/SQL/Informes.sql",
+				puerto, Path.Combine(Entorno.Carpeta, "sql"), datos);
+			proceso = Process.Start(new ProcessStartInfo("python3", argumentos) {
+				WorkingDirectory = Raiz, UseShellExecute = false, RedirectStandardOutput = true
+			});
+			if (proceso.StandardOutput.ReadLine() == null) throw new Exception("El sustituto de SQL Server no ha arrancado");
+
+			Entorno.Instalar();
+			Entorno.Fichero("dbconfig.ini", string.Format("IP=127.0.0.1\r\nPuerto={0}\r\nUser=soporte\r\nPassword={1}\r\n", puerto, Claves.encriptar("Clave.123")));
+
+			Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+			config.ConnectionStrings.ConnectionStrings["Informes"].ConnectionString = string.Format("Data Source=127.0.0.1,{0};Initial Catalog=HerramientaSoporte;User ID=soporte;Password=Clave.123", puerto);
+			config.Save();
+			ConfigurationManager.RefreshSection("connectionStrings");
+		}
+
+		public void Dispose()
+		{
+			Modelo.Factorias.ConexionSql.clearPools();
+			proceso.Kill();
+			proceso.WaitForExit();
+			Entorno.Dispose();
+		}
+	}
+}
