@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Specialized;
 using System.Configuration;
+using System.Reflection;
 using System.IO;
+using System.Linq;
 using Herramienta_Soporte.Requisitos;
 using Microsoft.Win32;
 using Xunit;
@@ -55,13 +58,23 @@ namespace Herramienta_Soporte.Tests
 			new Requisitos.Generales.Instalación().Comprobar();
 		}
 
+		/// <summary>
+		/// Changes an App.config setting of this process (the loaded settings are read-only).
+		/// </summary>
 		public static void Ajuste(string nombre, string valor)
 		{
-			Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-			config.AppSettings.Settings.Remove(nombre);
-			config.AppSettings.Settings.Add(nombre, valor);
-			config.Save();
-			ConfigurationManager.RefreshSection("appSettings");
+			var ajustes = ConfigurationManager.AppSettings;
+			var soloLectura = typeof(NameObjectCollectionBase).GetField("_readOnly", BindingFlags.NonPublic | BindingFlags.Instance);
+			soloLectura.SetValue(ajustes, false);
+			ajustes[nombre] = valor;
+			soloLectura.SetValue(ajustes, true);
+		}
+
+		public static void ConexionInformes(string valor)
+		{
+			var conexion = ConfigurationManager.ConnectionStrings["Informes"];
+			typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(conexion, false);
+			conexion.ConnectionString = valor;
 		}
 
 		public void Dispose()
@@ -69,6 +82,34 @@ namespace Herramienta_Soporte.Tests
 			BorrarRegistro(Requisitos.Generales.Instalación.CLAVE_REGISTRO);
 			InfoMN.Reiniciar();
 			Directory.Delete(Carpeta, true);
+		}
+	}
+}
+
+namespace Herramienta_Soporte.Tests
+{
+	/// <summary>
+	/// Answers every message box that the tool shows, so that no test waits on one, and keeps
+	/// their captions.
+	/// </summary>
+	public static class Mensajes
+	{
+		public static readonly System.Collections.Concurrent.ConcurrentQueue<string> Titulos = new System.Collections.Concurrent.ConcurrentQueue<string>();
+		static System.Threading.Timer vigilante;
+
+		public static void Vigilar()
+		{
+			if (vigilante != null) return;
+			vigilante = new System.Threading.Timer(delegate {
+				foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToArray())
+				{
+					if (!form.GetType().Name.Contains("MessageBox") || !form.IsHandleCreated) continue;
+					form.BeginInvoke((System.Windows.Forms.MethodInvoker)delegate {
+						if (form.Visible) Titulos.Enqueue(form.Text);
+						form.DialogResult = System.Windows.Forms.DialogResult.OK;
+					});
+				}
+			}, null, 300, 300);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -49,11 +48,18 @@ namespace Herramienta_Soporte.Tests
 
 			Entorno.Instalar();
 			Entorno.Fichero("dbconfig.ini", string.Format("IP=127.0.0.1\r\nPuerto={0}\r\nUser=soporte\r\nPassword={1}\r\n", puerto, Claves.encriptar("Clave.123")));
+			global::Modelo.Configuracion.Dbconfig.leerDbconfig();
 
-			Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-			config.ConnectionStrings.ConnectionStrings["Informes"].ConnectionString = string.Format("Data Source=127.0.0.1,{0};Initial Catalog=HerramientaSoporte;User ID=soporte;Password=Clave.123", puerto);
-			config.Save();
-			ConfigurationManager.RefreshSection("connectionStrings");
+			Entorno.ConexionInformes(string.Format("Data Source=127.0.0.1,{0};Initial Catalog=HerramientaSoporte;User ID=soporte;Password=Clave.123", puerto));
+		}
+
+		/// <summary>
+		/// Runs a check created as frmPrincipal creates it, by its name in Categorias.
+		/// </summary>
+		public static System.Collections.Generic.List<Requisitos.RequisitoDetalles> Comprobar(string clase)
+		{
+			var requisito = (Requisitos.IRequisito)typeof(frmPrincipal).Assembly.CreateInstance("Herramienta_Soporte." + clase);
+			return requisito.Comprobar();
 		}
 
 		public void Dispose()
