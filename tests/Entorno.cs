@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.Reflection;
 using System.IO;
@@ -63,11 +62,10 @@ namespace Herramienta_Soporte.Tests
 		/// </summary>
 		public static void Ajuste(string nombre, string valor)
 		{
-			var ajustes = ConfigurationManager.AppSettings;
-			var soloLectura = typeof(NameObjectCollectionBase).GetField("_readOnly", BindingFlags.NonPublic | BindingFlags.Instance);
-			soloLectura.SetValue(ajustes, false);
-			ajustes[nombre] = valor;
-			soloLectura.SetValue(ajustes, true);
+			// The settings are rebuilt from the loaded configuration at each read.
+			var seccion = (ConfigurationSection)ConfigurationManager.GetSection("connectionStrings");
+			var config = (Configuration)typeof(ConfigurationElement).GetField("_configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(seccion);
+			config.AppSettings.Settings[nombre].Value = valor;
 		}
 
 		public static void ConexionInformes(string valor)
