@@ -1,6 +1,4 @@
 using System.Linq;
-using Herramienta_Soporte.Modelo.Configuracion;
-using Herramienta_Soporte.Modelo.Factorias;
 using Herramienta_Soporte.Requisitos;
 using Xunit;
 
@@ -8,11 +6,6 @@ namespace Herramienta_Soporte.Tests
 {
 	public class DatosTests
 	{
-		static object Valor(string sql)
-		{
-			return ConexionSql.valorUnico(ObtenerConfiguracion.ConnectionString(1), sql);
-		}
-
 		[Fact]
 		public void Datos_EncuentraLosFallosYSusCorreccionesLosReparan()
 		{
@@ -42,15 +35,15 @@ namespace Herramienta_Soporte.Tests
 				Mensajes.Vigilar();
 				string log = null;
 				filas["Fechas del perfil"].Corregir(ref log);
-				Assert.Equal("01/02/1990", Valor("SELECT valor FROM cliValoresPerfil WHERE icodcli = 2"));
+				Assert.Equal("01/02/1990", ServidorSql.Valor(1, "SELECT valor FROM cliValoresPerfil WHERE icodcli = 2"));
 				filas["Tipos de Fichero"].Corregir(ref log);
-				Assert.Equal("Alumno", Valor("SELECT tipofichero FROM tipoficherocli WHERE tipobd = 5"));
+				Assert.Equal("Alumno", ServidorSql.Valor(1, "SELECT tipofichero FROM tipoficherocli WHERE tipobd = 5"));
 				filas["Juzgado Principal Expedientes"].Corregir(ref log);
-				Assert.Equal("A-1", Valor("SELECT snumasunto FROM expedien WHERE inumexp = 1"));
+				Assert.Equal("A-1", ServidorSql.Valor(1, "SELECT snumasunto FROM expedien WHERE inumexp = 1"));
 				filas["Juzgados actuaciones expedientes"].Corregir(ref log);
-				Assert.Equal(5, Valor("SELECT codjuzga FROM segexp WHERE id = 1"));
+				Assert.Equal(5, ServidorSql.Valor(1, "SELECT codjuzga FROM segexp WHERE id = 1"));
 				filas["Recordatorios de trabajadores"].Corregir(ref log);
-				Assert.Equal(2, Valor("SELECT COUNT(*) FROM segtrab"));
+				Assert.Equal(2, ServidorSql.Valor(1, "SELECT COUNT(*) FROM segtrab"));
 
 				filas = ServidorSql.Comprobar("Requisitos.Incidencias.Datos").ToDictionary(f => f.Descripción);
 				foreach (string corregida in new[] { "Fechas del perfil", "Juzgados actuaciones expedientes", "Recordatorios de trabajadores" })

@@ -9,14 +9,15 @@ namespace Herramienta_Soporte.Tests
 {
 	/// <summary>
 	/// The SQL Server stand-in (stubs/sqlserver.py) on a free port, with the databases of
-	/// tests/data, a dbconfig.ini for it in the program's folder and the reports connection
-	/// string pointing at it. Dispose stops it.
+	/// tests/data, a dbconfig.ini for it in the program's folder (also the current folder) and
+	/// the reports connection string pointing at it. Dispose stops it.
 	/// </summary>
 	public class ServidorSql : IDisposable
 	{
 		public static readonly string Raiz = BuscarRaiz();
 		public readonly Entorno Entorno = new Entorno();
 		readonly Process proceso;
+		readonly string carpetaActual = Environment.CurrentDirectory;
 
 		static string BuscarRaiz()
 		{
@@ -47,6 +48,8 @@ namespace Herramienta_Soporte.Tests
 			if (proceso.StandardOutput.ReadLine() == null) throw new Exception("El sustituto de SQL Server no ha arrancado");
 
 			Entorno.Instalar();
+			// The folders in the config tables of the test databases are relative.
+			Environment.CurrentDirectory = Entorno.Carpeta;
 			Entorno.Fichero("dbconfig.ini", string.Format("IP=127.0.0.1\r\nPuerto={0}\r\nUser=soporte\r\nPassword={1}\r\n", puerto, Claves.encriptar("Clave.123")));
 			global::Modelo.Configuracion.Dbconfig.leerDbconfig();
 
@@ -62,8 +65,17 @@ namespace Herramienta_Soporte.Tests
 			return requisito.Comprobar();
 		}
 
+		/// <summary>
+		/// One value read from a company's database (0: the common one).
+		/// </summary>
+		public static object Valor(int empresa, string sql)
+		{
+			return Modelo.Factorias.ConexionSql.valorUnico(Modelo.Configuracion.ObtenerConfiguracion.ConnectionString(empresa), sql);
+		}
+
 		public void Dispose()
 		{
+			Environment.CurrentDirectory = carpetaActual;
 			Modelo.Factorias.ConexionSql.clearPools();
 			proceso.Kill();
 			proceso.WaitForExit();
