@@ -24,7 +24,7 @@ namespace Herramienta_Soporte.Tests
 				Assert.StartsWith("Empresa 1: el tipo de fichero 'Alumno' no existe", filas["Tipos de Fichero"].Mensaje);
 				Assert.Contains("La empresa 2 tiene tiposBD duplicados: 4", filas["Tipos de Fichero"].Mensaje);
 				Assert.Equal("Hay 1 previsiones de cobro con clientes asociados que no existen", filas["Previsiones Clientes No existen"].Mensaje);
-				Assert.Equal(Resultado.OK, filas["Facturas Clientes No existen"].Resultado);
+				Assert.Equal("Hay 1 facturas con clientes asociados que no existen", filas["Facturas Clientes No existen"].Mensaje);
 				Assert.Contains("El expediente EXP-1/2024 (inumexp 1) de la empresa 1 tiene NIG NIG1 y núm. de autos A-1 mientras que su juzgado principal tiene NIG NIG1 y núm. de autos A-2", filas["Juzgado Principal Expedientes"].Detalle);
 				Assert.Contains("El expediente EXP-3/2024 (inumexp 3) de la empresa 1 tiene NIG NIG3 y núm. de autos vacío pero no tiene juzgado principal", filas["Juzgado Principal Expedientes"].Detalle);
 				Assert.Contains("El abogados Abogado Dos (codigo 2) de la empresa 1 no tiene añadido su correo principal", filas["Diremail principales"].Detalle);

@@ -18,8 +18,12 @@ namespace Herramienta_Soporte.Tests
 			{
 				entorno.Instalar();
 				entorno.Fichero("dbconfig.ini", "IP=127.0.0.1\r\nPuerto=1\r\nUser=sa\r\nPassword=" + Claves.encriptar("Clave.123") + "\r\n");
-				var fila = new ConexionBD().Comprobar()[0];
+				var filasConServidorCaido = new ConexionBD().Comprobar();
+				var fila = filasConServidorCaido[0];
 				Assert.Equal(Resultado.OK, fila.Resultado);
+				Assert.Equal(Resultado.ERROR, filasConServidorCaido[1].Resultado);
+				Assert.StartsWith("No se ha podido conectar a la base de datos: ", filasConServidorCaido[1].Mensaje);
+				Assert.Equal(2, filasConServidorCaido.Count);
 				Assert.Equal("Clave.123", global::Modelo.Configuracion.Dbconfig.contrasenaBD);
 				Assert.Equal("sa", global::Modelo.Configuracion.Dbconfig.usuarioBD);
 

@@ -823,7 +823,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 				if (total > 0)
 				{
 					retorno.Resultado = Resultado.ADVERTENCIA;
-					retorno.Mensaje = string.Format("Hay {0} previsiones de cobro con clientes asociados que no existen", Convert.ToInt32(total));
+					retorno.Mensaje = string.Format("Hay {0} facturas con clientes asociados que no existen", Convert.ToInt32(total));
 				}
 			}
 			catch (Exception exc)
@@ -1024,7 +1024,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 			catch (Exception exc)
 			{
 				retorno.Resultado = Resultado.ERROR;
-				retorno.Mensaje = "Error revisando los juzgados de actuaciones de expediente." + exc.Message;
+				retorno.Mensaje = "Error revisando los recordatorios de trabajadores." + exc.Message;
 			}
 			return retorno;
 		}
