@@ -134,29 +134,14 @@ def sentencias(sql):
     return resultado
 
 
-def cierre(lista, i):
-    """Index of the ')' that closes the '(' at i."""
+def pareja(lista, i, paso=1):
+    """Index of the parenthesis that matches the one at i: forwards from '(', backwards (paso -1) from ')'."""
     nivel = 0
-    for j in range(i, len(lista)):
-        if lista[j][1] == "(":
-            nivel += 1
-        elif lista[j][1] == ")":
-            nivel -= 1
-            if nivel == 0:
-                return j
-    raise ErrorSql("Falta un paréntesis de cierre")
-
-
-def apertura(lista, j):
-    nivel = 0
-    for i in range(j, -1, -1):
-        if lista[i][1] == ")":
-            nivel += 1
-        elif lista[i][1] == "(":
-            nivel -= 1
-            if nivel == 0:
-                return i
-    raise ErrorSql("Falta un paréntesis de apertura")
+    for j in range(i, len(lista) if paso > 0 else -1, paso):
+        nivel += {"(": paso, ")": -paso}.get(lista[j][1], 0)
+        if nivel == 0:
+            return j
+    raise ErrorSql("Faltan paréntesis")
 
 
 def es_texto(lista, i, hacia_atras):
@@ -167,10 +152,10 @@ def es_texto(lista, i, hacia_atras):
     if lista[j][0] == "cadena":
         return True
     if hacia_atras and lista[j][1] == ")":
-        k = apertura(lista, j)
+        k = pareja(lista, j, -1)
         return k > 0 and es(lista[k - 1], "CAST") and any(es(x, *TEXTO_CAST) for x in lista[k:j])
     if not hacia_atras and es(lista[j], "CAST"):
-        return any(es(x, *TEXTO_CAST) for x in lista[j:cierre(lista, j + 1)])
+        return any(es(x, *TEXTO_CAST) for x in lista[j:pareja(lista, j + 1)])
     return False
 
 
@@ -230,7 +215,7 @@ class Traductor:
         while i < len(lista):
             t = lista[i]
             if es(t, "INT", "BIGINT") and i + 1 < len(lista) and es(lista[i + 1], "IDENTITY"):
-                k = cierre(lista, i + 2) if i + 2 < len(lista) and lista[i + 2][1] == "(" else i + 1
+                k = pareja(lista, i + 2) if i + 2 < len(lista) and lista[i + 2][1] == "(" else i + 1
                 salida.append(["nombre", "INTEGER"])
                 resto = lista[k + 1:k + 3]
                 if len(resto) == 2 and es(resto[0], "PRIMARY") and es(resto[1], "KEY"):
@@ -241,7 +226,7 @@ class Traductor:
             salida.append(t)
             if t[0] == "nombre" and TIPOS_TEXTO.match(t[1]) and i > 0 and lista[i - 1][1] not in ("(", "AS"):
                 if i + 1 < len(lista) and lista[i + 1][1] == "(":
-                    k = cierre(lista, i + 1)
+                    k = pareja(lista, i + 1)
                     salida += lista[i + 1:k + 1]
                     i = k
                 salida += [["nombre", "COLLATE"], ["nombre", "NOCASE"]]
@@ -379,7 +364,7 @@ ID_TIPO = {nombre: numero for nombre, numero, _ in TIPOS_SQL if nombre != "sysna
 
 def id_tipo(declarado):
     nombre = re.sub(r"\(.*", "", (declarado or "").strip().split(" ")[0].lower())
-    return ID_TIPO.get(nombre, ID_TIPO["nvarchar"] if "char" in nombre else 56 if "int" in nombre else 231)
+    return ID_TIPO.get(nombre, 56 if "int" in nombre else ID_TIPO["nvarchar"])
 
 
 def a_fecha(valor):
@@ -509,7 +494,7 @@ class Sesion:
             self.usar(lista[1][1].strip('"'))
             return None, None, -1
         if primera == "IF":
-            k = cierre(lista, 1) if lista[1][1] == "(" else next(i for i, t in enumerate(lista) if es(t, *INICIO_SENTENCIA) and i > 1) - 1
+            k = pareja(lista, 1) if lista[1][1] == "(" else next(i for i, t in enumerate(lista) if es(t, *INICIO_SENTENCIA) and i > 1) - 1
             condicion = lista[1:k + 1]
             columnas, filas, _ = self.ejecutar([["nombre", "SELECT"], ["nombre", "CASE WHEN"]] + condicion + [["nombre", "THEN 1 ELSE 0 END"]], parametros)
             if filas[0][0]:
