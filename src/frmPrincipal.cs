@@ -394,6 +394,8 @@ namespace Herramienta_Soporte
 
 			var stream = new MemoryStream();
 			captura.Save(stream, ImageFormat.Png);
+			g.Dispose();
+			captura.Dispose();
 
 			// The window is restored only on the success path.
 			WindowState = FormWindowState.Normal;

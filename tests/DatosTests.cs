@@ -28,7 +28,7 @@ namespace Herramienta_Soporte.Tests
 				Assert.Contains("El expediente EXP-1/2024 (inumexp 1) de la empresa 1 tiene NIG NIG1 y núm. de autos A-1 mientras que su juzgado principal tiene NIG NIG1 y núm. de autos A-2", filas["Juzgado Principal Expedientes"].Detalle);
 				Assert.Contains("El expediente EXP-3/2024 (inumexp 3) de la empresa 1 tiene NIG NIG3 y núm. de autos vacío pero no tiene juzgado principal", filas["Juzgado Principal Expedientes"].Detalle);
 				Assert.Contains("El abogados Abogado Dos (codigo 2) de la empresa 1 no tiene añadido su correo principal", filas["Diremail principales"].Detalle);
-				Assert.Equal("Hay 1 actuaciones de expediente que no están bien enlazadas a su juzgado", filas["Juzgados actuaciones expedientes"].Mensaje);
+				Assert.Equal("Hay 2 actuaciones de expediente que no están bien enlazadas a su juzgado", filas["Juzgados actuaciones expedientes"].Mensaje);
 				Assert.Contains("está asociada 2 veces al trabajador 3", filas["Recordatorios de trabajadores"].Detalle);
 				Assert.Equal("Puede haber valores de fecha incorrectos en la tabla PersoValores de la empresa 1" + System.Environment.NewLine + "   idCampo:1, codigo:2, valor:[2020-12-12]" + System.Environment.NewLine, filas["Fechas de persovalores"].InfoLog);
 
@@ -40,6 +40,7 @@ namespace Herramienta_Soporte.Tests
 				Assert.Equal("Alumno", ServidorSql.Valor(1, "SELECT tipofichero FROM tipoficherocli WHERE tipobd = 5"));
 				filas["Juzgado Principal Expedientes"].Corregir(ref log);
 				Assert.Equal("A-1", ServidorSql.Valor(1, "SELECT snumasunto FROM expedien WHERE inumexp = 1"));
+				Assert.Equal("NIG5", ServidorSql.Valor(2, "SELECT NIG FROM expjuzga WHERE numexp = 5"));
 				filas["Juzgados actuaciones expedientes"].Corregir(ref log);
 				Assert.Equal(5, ServidorSql.Valor(1, "SELECT codjuzga FROM segexp WHERE id = 1"));
 				filas["Recordatorios de trabajadores"].Corregir(ref log);

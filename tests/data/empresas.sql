@@ -1,4 +1,4 @@
--- Datos de las empresas: la 1 con fallos en los datos, la 2 sin configuración y con cambios de estructura
+-- Datos de las empresas: la 1 con fallos en los datos, la 2 sin configuración, con cambios de estructura y con otros fallos
 USE advAboUsu1
 GO
 INSERT INTO clientes VALUES (1, 'Cliente Uno', '1980-05-01', 4)
@@ -44,4 +44,13 @@ CREATE TABLE segcli (id INT)
 ALTER TABLE clientes ADD observaciones NVARCHAR(100)
 INSERT INTO tipoficherocli (icod, tipofichero, tipobd) VALUES (1, 'Paciente', 4)
 INSERT INTO tipoficherocli (icod, tipofichero, tipobd) VALUES (2, 'Paciente bis', 4)
+INSERT INTO clientes (icodcli, snombrecli) VALUES (1, 'Cliente Uno')
+INSERT INTO expedien VALUES (5, 2024, 'EXP-5', 1, 'NIG5', NULL)
+INSERT INTO expjuzga VALUES (1, 5, 2024, 5, 1, 1, NULL, NULL)
+INSERT INTO juzgado VALUES (5)
+INSERT INTO segexp VALUES (1, 5, 2024, NULL, 1)
+INSERT INTO segtrab VALUES (1, 1, 5, 2024, 1, '2024-03-01', 3, 1)
+INSERT INTO segtrab VALUES (2, 1, 5, 2024, 1, '2024-03-01', 3, 1)
+INSERT INTO lexnetconfig VALUES (10, 'FechaUltimaDescarga', '2999-01-01T10:00:00.000+01:00')
+INSERT INTO lexnetconfig VALUES (11, 'FechaMala', 'no es fecha')
 GO

@@ -256,7 +256,8 @@ namespace Herramienta_Soporte.Requisitos.Generales
 				// threshold below is 80%, which is 3276.8 MB for that case.
 				maxMbs *= 1024;
 
-				DataTable bbdd = ConexionSql.lectura(ObtenerConfiguracion.ConnectionString("master"), "select name from sys.databases where name like 'advabo%'");
+				DataTable bbdd = ConexionSql.lectura(ObtenerConfiguracion.ConnectionString("master"), "select name from sys.databases where name like @patron",
+					new List<Parametro>() { new Parametro(DbType.String, "patron", ObtenerConfiguracion.instancia + "advAbo%") });
 				foreach (DataRow drBD in bbdd.Rows)
 				{
 					string bd = drBD[0].ToString();

@@ -358,9 +358,8 @@ ORDER BY SchemaName, TableName";
             List<Diferencia> lista = new List<Diferencia>();
             estadisticasCamposFaltan = new Dictionary<string, int>();
 
-            // This consumes camposActuales, so the caller's list is left holding only the trailing
-            // surplus fields that were never reported. Current fields sorting after the last
-            // expected field are never listed as surplus.
+            // This consumes camposActuales up to the last expected field. The current fields
+            // sorting after it are listed as surplus after the loop.
             foreach (var field in camposBase)
             {
                 // This is a merge of two name-sorted lists, with names compared
@@ -390,6 +389,8 @@ ORDER BY SchemaName, TableName";
                 else
                     camposActuales.RemoveAt(0);
             }
+            foreach (var campo in camposActuales)
+                lista.Add(new Diferencia(string.Format(textoSobraCampo, campo.ToString(), GetVersionCampo(campo.Name, comun))));
             return lista;
         }
 

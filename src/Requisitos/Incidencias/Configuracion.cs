@@ -66,13 +66,13 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 							{
 								// The fix copies the whole config row set from a sibling company
 								// database: company 2 copies from advabousu1, and every other
-								// company copies from advabousu2.
+								// company copies from advabousu2, both with the instance prefix.
 								int origen = (numempresa == 2 ? 1 : 2); // insertamos la configuración de la empresa del advabousu1 o advabousu2
 								ConexionSql.escritura(
 									Modelo.Configuracion.ObtenerConfiguracion.ConnectionString(numempresa),
-									string.Format(@"if ((select COUNT(*) from advabousu{0}.dbo.config) = 0) 
-									insert into advabousu{0}.dbo.config 
-									select * from advabousu{1}.dbo.config", numempresa, origen)
+									string.Format(@"if ((select COUNT(*) from {2}advabousu{0}.dbo.config) = 0) 
+									insert into {2}advabousu{0}.dbo.config 
+									select * from {2}advabousu{1}.dbo.config", numempresa, origen, Modelo.Configuracion.ObtenerConfiguracion.instancia)
 									);
 							};
 
@@ -111,18 +111,22 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 				foreach (int numempresa in empresas)
 				{
 					object resultadof = ConexionSql.valorUnico(Modelo.Configuracion.ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_COUNT_FECHAS_LEXNETCONFIG);
-					// Only the first company in the list is examined: the return at the end of the
-					// loop body leaves after one pass. comprobarfechas itself scans all companies,
-					// and the fix closure captures numempresa from that first pass.
-					if (comprobarfechas()) respuesta.Corregir = delegate(ref string logCorreccion)
+					// comprobarfechas scans all companies; each company adds its own fix, which
+					// captures its numempresa.
+					if (comprobarfechas())
+					{
+						respuesta.Resultado = Resultado.ADVERTENCIA;
+						respuesta.Mensaje = "Hay fechas futuras en la tabla lexnetconfig";
+						respuesta.Corregir += delegate(ref string logCorreccion)
 						{
 							DataTable dt = ConexionSql.lectura(Modelo.Configuracion.ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_SELECT_FECHAS_LEXNETCONFIG);
 							bool haiErrores = false;
+							this.haiErrores = false;
 							// Any stored date later than this moment is treated as a future date
 							// and is overwritten with this same instant, so every row corrected in
-							// one run gets an identical value.
+							// one company gets an identical value.
 							DateTimeOffset limit = DateTimeOffset.Now;
-							logCorreccion = "LOG DE RESULTADOS EN LAS FECHAS INCORRECTAS DE LEXNETCONFIG" + Environment.NewLine;
+							logCorreccion += "LOG DE RESULTADOS EN LAS FECHAS INCORRECTAS DE LEXNETCONFIG" + Environment.NewLine;
 							foreach (DataRow row in dt.Rows)
 							{
 								try
@@ -159,8 +163,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 							// not stop the remaining rows from being corrected.
 							if (haiErrores) MessageBox.Show("No se han podido corregir algunos elementos.", "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 						};
-
-					return respuesta;
+					}
 				}
 
 

@@ -870,6 +870,14 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 									+ string.Format("tiene NIG {0} y núm. de autos {1} mientras que su juzgado principal tiene NIG ", valorColumna(fila, "nigEx"), valorColumna(fila, "numAsuntoEx"))
 									+ string.Format("{0} y núm. de autos {1}", valorColumna(fila, "nigRel"), valorColumna(fila, "numAsuntoRel"));
 							}
+							// The repair fills the empty values of this company's cases and principal
+							// courts (it cannot help cases with no principal court) and clears the
+							// connection pools after writing.
+							retorno.Corregir += delegate(ref string logCorreccion)
+							{
+								ConexionSql.escritura(ObtenerConfiguracion.ConnectionString(numEmpresa), CONSULTA_REPARAR_JUZGADOS_PRINCIPALES_EXPEDIENTES);
+								ConexionSql.clearPools();
+							};
 						}
 
 						valoresDiferentes = ConexionSql.lectura(ObtenerConfiguracion.ConnectionString(numEmpresa), CONSULTA_EXPEDIENTE_CON_NIG_O_ASUNTO_SIN_JUZGADO_PRINCIPAL);
@@ -882,13 +890,6 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 								retorno.Detalle += System.Environment.NewLine + string.Format("El expediente {0}/{1} (inumexp {2}) de la empresa {3} ", fila["expediente"], fila["iyear"], fila["inumexp"], numEmpresa)
 									+ string.Format("tiene NIG {0} y núm. de autos {1} pero no tiene juzgado principal", valorColumna(fila, "nigEx"), valorColumna(fila, "numAsuntoEx"));
 							}
-							// The repair runs on the company found here and clears the connection
-							// pools after writing.
-							retorno.Corregir = delegate(ref string logCorreccion)
-							{
-								ConexionSql.escritura(ObtenerConfiguracion.ConnectionString(numEmpresa), CONSULTA_REPARAR_JUZGADOS_PRINCIPALES_EXPEDIENTES);
-								ConexionSql.clearPools();
-							};
 						}
 					}
 					catch (Exception exc)
@@ -961,6 +962,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 			try
 			{
 				List<int> empresas = ConexionBD.ObtenerListaEmpresasInt();
+				int totalJuzgados = 0;
 				foreach (int numempresa in empresas)
 				{
 					object comprobarJuzgados = ConexionSql.valorUnico(ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_REVISAR_JUZGADOS_SEGEXP);
@@ -970,11 +972,12 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 					int tieneJuzgados = int.Parse(comprobarJuzgados.ToString());
 					if (tieneJuzgados > 0)
 					{
+						totalJuzgados += tieneJuzgados;
 						retorno.Resultado = Resultado.ERROR;
-						retorno.Mensaje = string.Format("Hay {0} actuaciones de expediente que no están bien enlazadas a su juzgado", tieneJuzgados);
-						// The repair runs the update on this company's connection and then clears
-						// the connection pools.
-						retorno.Corregir = delegate(ref string logCorreccion)
+						retorno.Mensaje = string.Format("Hay {0} actuaciones de expediente que no están bien enlazadas a su juzgado", totalJuzgados);
+						// Each company adds a repair that runs the update on its connection and
+						// then clears the connection pools.
+						retorno.Corregir += delegate(ref string logCorreccion)
 						{
 							ConexionSql.escritura(ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_REPARAR_JUZGADOS_SEGEXP);
 							ConexionSql.clearPools();
@@ -1007,9 +1010,9 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 					{
 						retorno.Resultado = Resultado.ERROR;
 						retorno.Mensaje = "Hay recordatorios repetidos para la misma actuación y el mismo trabajador.";
-						// Deletes all but the lowest id in each repeated group of this company and
-						// then clears the connection pools.
-						retorno.Corregir = delegate(ref string logCorreccion)
+						// Each company adds a repair that deletes all but the lowest id in each of its
+						// repeated groups and then clears the connection pools.
+						retorno.Corregir += delegate(ref string logCorreccion)
 						{
 							ConexionSql.escritura(ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_REPARAR_RECORDATORIOS_TRABAJADORES);
 							ConexionSql.clearPools();
