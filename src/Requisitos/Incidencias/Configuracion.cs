@@ -107,13 +107,14 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 			try
 			{
 				List<int> empresas = ConexionBD.ObtenerListaEmpresasInt();
+				// comprobarfechas scans all companies, so it runs once; each company adds its own
+				// fix, which captures its numempresa.
+				bool hayFechasFuturas = comprobarfechas();
 
 				foreach (int numempresa in empresas)
 				{
 					object resultadof = ConexionSql.valorUnico(Modelo.Configuracion.ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_COUNT_FECHAS_LEXNETCONFIG);
-					// comprobarfechas scans all companies; each company adds its own fix, which
-					// captures its numempresa.
-					if (comprobarfechas())
+					if (hayFechasFuturas)
 					{
 						respuesta.Resultado = Resultado.ADVERTENCIA;
 						respuesta.Mensaje = "Hay fechas futuras en la tabla lexnetconfig";
