@@ -240,13 +240,13 @@ namespace Herramienta_Soporte.Requisitos.Generales
 
 
 				// solo se comprueba espacio, por defecto = 10 gbs. (hasta sql2008r3)
-				int maxMbs = DEFAULT_TIMEOUT;
+				int maxMbs = 10;
 				if (edicion.StartsWith("Express", StringComparison.CurrentCultureIgnoreCase))
 				{
 					Version versionSQL = new Version(version);
 
 					// a partir de Azure (v11) ya son 10GBs.
-					if (versionSQL.Major <= 9 || (versionSQL.Major == DEFAULT_TIMEOUT && versionSQL.Minor == 0))
+					if (versionSQL.Major <= 9 || (versionSQL.Major == 10 && versionSQL.Minor == 0))
 						maxMbs = 4;
 				}
 				else
