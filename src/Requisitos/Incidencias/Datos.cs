@@ -164,20 +164,20 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 				return retorno;
 			// Each check is wrapped by RequisitoDetalles.ejecutar and adds exactly one entry, in
 			// this order.
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarOperadorSupervisor)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarFechasPerfil)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarFechasNacimientoFuturas)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarClientePrincipalExpediente)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarRelacionadosExpediente)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarActuacionesPredefinidas)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarTiposDeFichero)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarPRevionesConClientesQuenoExisten)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarFacturasConClientesQuenoExisten)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarNigNumAsuntoExpedientes)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarDiremail)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarJuzgadosSegExp)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarRecordatoriosTrabajadores)));
-			retorno.Add(RequisitoDetalles.ejecutar(new RequisitoDetalles.RequisitoDelegate(this.ComprobarFechasPersoValores)));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarOperadorSupervisor));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarFechasPerfil));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarFechasNacimientoFuturas));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarClientePrincipalExpediente));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarRelacionadosExpediente));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarActuacionesPredefinidas));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarTiposDeFichero));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarPrevisionesConClientesQueNoExisten));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarFacturasConClientesQueNoExisten));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarNigNumAsuntoExpedientes));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarDiremail));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarJuzgadosSegExp));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarRecordatoriosTrabajadores));
+			retorno.Add(RequisitoDetalles.ejecutar(ComprobarFechasPersoValores));
 			return retorno;
 		}
 
@@ -524,7 +524,6 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 						string consultaCodE = string.Format(CONSULTA_RELACIONADOS_EXPEDIENTE, tupla.codExpediente, tupla.codRelacion, tupla.codEntidad, tupla.tablaRelacion, tupla.tablaEntidad);
 						tuplaActual = tupla;
 						DataTable comprobarEntidad = ConexionSql.lectura(ObtenerConfiguracion.ConnectionString(numempresa), consultaCodE);
-						string strExpediente = "";
 						string strExpedienteExpedien = "";
 						foreach (DataRow fila in comprobarEntidad.Rows)
 						{
@@ -532,9 +531,8 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 							// row in the entity table.
 							if (string.IsNullOrEmpty(fila["codEntidad"].ToString()))
 							{
-								strExpediente = CONSULTA_EXPEDIENTE;
 								List<Parametro> paramExpediente = new List<Parametro> { new Parametro(DbType.String, "inumexp", fila[tupla.codExpediente].ToString()), new Parametro(DbType.String, "iyear", fila["iyear"].ToString()) };
-								DataTable expedien = ConexionSql.lectura(ObtenerConfiguracion.ConnectionString(numempresa), strExpediente, paramExpediente);
+								DataTable expedien = ConexionSql.lectura(ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_EXPEDIENTE, paramExpediente);
 								// When the case itself is missing from expedien, the case name in
 								// the message stays as it was, either empty or from the previous
 								// hit.
@@ -691,7 +689,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 							}
 							int numempresa = Convert.ToInt32(partes[0]);
 							int tipobd = Convert.ToInt32(partes[2]);
-							string tipofichero = Convert.ToString(partes[3]);
+							string tipofichero = partes[3];
 							
 							string query = "SELECT MAX(icod) AS id FROM tipoficherocli";
 							object ultimoId = ConexionSql.valorUnico(ObtenerConfiguracion.ConnectionString(numempresa), query);
@@ -764,7 +762,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 		/// Adds up, across companies, the payment forecasts of origin 'cli' whose client code has
 		/// no row in clientes.
 		/// </summary>
-		RequisitoDetalles ComprobarPRevionesConClientesQuenoExisten()
+		RequisitoDetalles ComprobarPrevisionesConClientesQueNoExisten()
 		{
 			RequisitoDetalles retorno = new RequisitoDetalles("Previsiones Clientes No existen");
 			try
@@ -787,7 +785,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 				if (total > 0)
 				{
 					retorno.Resultado = Resultado.ADVERTENCIA;
-					retorno.Mensaje = string.Format("Hay {0} previsiones de cobro con clientes asociados que no existen", Convert.ToInt32(total));
+					retorno.Mensaje = string.Format("Hay {0} previsiones de cobro con clientes asociados que no existen", total);
 				}
 			}
 			catch (Exception exc)
@@ -801,7 +799,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 		/// <summary>
 		/// Same count as for forecasts, but over facturas.
 		/// </summary>
-		RequisitoDetalles ComprobarFacturasConClientesQuenoExisten()
+		RequisitoDetalles ComprobarFacturasConClientesQueNoExisten()
 		{
 			RequisitoDetalles retorno = new RequisitoDetalles("Facturas Clientes No existen");
 			try
@@ -823,7 +821,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 				if (total > 0)
 				{
 					retorno.Resultado = Resultado.ADVERTENCIA;
-					retorno.Mensaje = string.Format("Hay {0} facturas con clientes asociados que no existen", Convert.ToInt32(total));
+					retorno.Mensaje = string.Format("Hay {0} facturas con clientes asociados que no existen", total);
 				}
 			}
 			catch (Exception exc)
