@@ -34,8 +34,7 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 		private static string CONSULTA_BASE_LEXNETCONFIG = "SELECT {0} FROM lexnetconfig WHERE llave like '%Fecha%'";
 		private static string CONSULTA_COUNT_FECHAS_LEXNETCONFIG = string.Format(CONSULTA_BASE_LEXNETCONFIG, "count(*)");
 		private static string CONSULTA_SELECT_FECHAS_LEXNETCONFIG = string.Format(CONSULTA_BASE_LEXNETCONFIG, "id, valor");
-		private static string CONSULTA_UPDATE_FECHAS_LEXNET_BASE = "UPDATE lexnetconfig SET valor = @valor WHERE id = @id";
-		private static string CONSULTA_UPDATE_FECHAS_LEXNETCINFIG;
+		private static string CONSULTA_UPDATE_FECHAS_LEXNETCONFIG = "UPDATE lexnetconfig SET valor = @valor WHERE id = @id";
 
 		private static string CONSULTA_CUENCORREO = @"	SELECT o.operador as Operador, c.iLinea as Linea, 
 				c.Pop3Mail + '/' + CAST(c.PuertoPopMail as VARCHAR(10)) + '/SSL=' + CAST(c.IMAPSSL as VARCHAR(10)) as Entrada, 
@@ -121,8 +120,8 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 						respuesta.Corregir += delegate(ref string logCorreccion)
 						{
 							DataTable dt = ConexionSql.lectura(Modelo.Configuracion.ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_SELECT_FECHAS_LEXNETCONFIG);
-							bool haiErrores = false;
-							this.haiErrores = false;
+							bool huboErrores = false;
+							haiErrores = false;
 							// Any stored date later than this moment is treated as a future date
 							// and is overwritten with this same instant, so every row corrected in
 							// one company gets an identical value.
@@ -134,35 +133,34 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 								{
 									string id = Convert.ToString(row["id"]);
 									string valor = Convert.ToString(row["valor"]);
-									if (verificarModificionFecha(valor, limit))
+									if (verificarModificacionFecha(valor, limit))
 									{
 										// DATE_MASK writes milliseconds and the offset ("K"), for
 										// example 2024-03-05T10:15:30.123+01:00, which the
-										// TryParse in verificarModificionFecha reads back.
+										// TryParse in verificarModificacionFecha reads back.
 										string nuevoValor = limit.ToString(DATE_MASK);
-										CONSULTA_UPDATE_FECHAS_LEXNETCINFIG = CONSULTA_UPDATE_FECHAS_LEXNET_BASE;
-										ConexionSql.escritura(Modelo.Configuracion.ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_UPDATE_FECHAS_LEXNETCINFIG,
+										ConexionSql.escritura(Modelo.Configuracion.ObtenerConfiguracion.ConnectionString(numempresa), CONSULTA_UPDATE_FECHAS_LEXNETCONFIG,
 											new List<Parametro>() { new Parametro(DbType.String, "valor", nuevoValor), new Parametro(DbType.String, "id", id) });
 										logCorreccion += Environment.NewLine + string.Format("{0} \t idcampo:{1}, valor:[{2}], nuevoValor:[{3}]", "\t\t ", id, valor, nuevoValor);
 									}
-									else if (this.haiErrores)
+									else if (haiErrores)
 									{
 										logCorreccion += Environment.NewLine + string.Format("{0} \t id:{1}, valor: [{2}]", "ERROR\t\t ", id, valor);
-										haiErrores = true;
-										this.haiErrores = false;
+										huboErrores = true;
+										haiErrores = false;
 									}
 
 								}
 								catch (Exception ex)
 								{
 									logCorreccion += Environment.NewLine + string.Format("{0} \t {1}", "ERROR\t\t", ex.Message);
-									haiErrores = true;
+									huboErrores = true;
 								}
 
 							}
 							// The warning is shown only after the loop, so a single bad row does
 							// not stop the remaining rows from being corrected.
-							if (haiErrores) MessageBox.Show("No se han podido corregir algunos elementos.", "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							if (huboErrores) MessageBox.Show("No se han podido corregir algunos elementos.", "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 						};
 					}
 				}
@@ -234,9 +232,8 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 						{
 							try
 							{
-								string id = Convert.ToString(row["id"]);
 								string valor = Convert.ToString(row["valor"]);
-								if (verificarModificionFecha(valor, limit))
+								if (verificarModificacionFecha(valor, limit))
 								{
 									respuesta = true;
 								}
@@ -253,14 +250,14 @@ namespace Herramienta_Soporte.Requisitos.Incidencias
 			return respuesta;
 		}
 		private bool haiErrores = false;
-		public bool verificarModificionFecha(string datetimeoffsetstring, DateTimeOffset limit)
+		public bool verificarModificacionFecha(string datetimeoffsetstring, DateTimeOffset limit)
 		{
-			DateTimeOffset datetimeoffset = new DateTimeOffset();
+			DateTimeOffset datetimeoffset;
 			// A null format provider means the current culture is used, so only values that do not
 			// parse in that culture set haiErrores.
 			if (DateTimeOffset.TryParse(datetimeoffsetstring, null, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out datetimeoffset))
 			{
-				return (datetimeoffset > limit) ? true : false;
+				return datetimeoffset > limit;
 			}
 			haiErrores = true;
 			return false;
