@@ -241,7 +241,7 @@ namespace Herramienta_Soporte
 			{
 				// The counter is post-incremented, so this reports the share already finished
 				// before the current check. With 9 classes the values run 0.00, 11.11 … 88.89.
-				decimal porcentaje = (decimal)i++ / (decimal)clases.Length * 100;
+				decimal porcentaje = (decimal)i++ / clases.Length * 100;
 				sender.SetProgress(0, string.Format("Comprobando requisitos... ({0}%)", porcentaje.ToString("F")));
 
 				IRequisito requisito = null;

@@ -89,10 +89,10 @@ namespace Herramienta_Soporte.Requisitos.Documentacion
         }
         RequisitoDetalles ObtenerListaEliminarEmailer()
         {
-            RequisitoDetalles detalles = new RequisitoDetalles($"Limpiar Mail de Emailer");
+            RequisitoDetalles detalles = new RequisitoDetalles("Limpiar Mail de Emailer");
 
-            string sqlListaAdjuntos = $"SELECT archivo as ruta FROM adjuntosemailer";
-            string carpetaAdjuntosMail = Modelo.Configuracion.ConfigFicheros.directorio(0, Modelo.Configuracion.ConfigFicheros.tipoDirectorio.AdjuntosCorreo); ;
+            string sqlListaAdjuntos = "SELECT archivo as ruta FROM adjuntosemailer";
+            string carpetaAdjuntosMail = Modelo.Configuracion.ConfigFicheros.directorio(0, Modelo.Configuracion.ConfigFicheros.tipoDirectorio.AdjuntosCorreo);
             string carpetaMailOpe = Modelo.Configuracion.ConfigFicheros.PathCombine(carpetaAdjuntosMail, "Emailer", true);
             auxObtenerListaEliminar(detalles, sqlListaAdjuntos, carpetaAdjuntosMail, carpetaMailOpe, "Emailer");
 
@@ -115,33 +115,33 @@ namespace Herramienta_Soporte.Requisitos.Documentacion
 
                 detalles.Detalle += $"Total BD: {tabListaAdjuntos.Rows.Count}. Total Carpeta: {ListaCarpeta.Length}{Environment.NewLine}";
 
-                ResultadoLimpieza Resultado = AnalizarDirectorio(tabListaAdjuntos, ListaCarpeta);
-                if (Resultado.ListadoNoExistentes.Count > 0 || Resultado.ListadoSobrantes.Length > 0)
+                ResultadoLimpieza resultado = AnalizarDirectorio(tabListaAdjuntos, ListaCarpeta);
+                if (resultado.ListadoNoExistentes.Count > 0 || resultado.ListadoSobrantes.Length > 0)
                 {
                     detalles.Resultado = Herramienta_Soporte.Resultado.ADVERTENCIA;
 
-                    if (Resultado.ListadoNoExistentes.Count > 0)
+                    if (resultado.ListadoNoExistentes.Count > 0)
                     {
                         if (!Directory.Exists(CARPETA_LOGS))
                             Directory.CreateDirectory(CARPETA_LOGS);
                         // The count is part of the log name, so a run with a different count
                         // leaves a new file beside the old one. An equal count overwrites it.
-                        string logNoExistentes = $"{CARPETA_LOGS}\\{nombreOperador} - Faltan {Resultado.ListadoNoExistentes.Count}.txt";
-                        detalles.Mensaje += $"Ficheros que FALTAN: {Resultado.ListadoNoExistentes.Count}. Ver Log {logNoExistentes}{Environment.NewLine}";
+                        string logNoExistentes = $"{CARPETA_LOGS}\\{nombreOperador} - Faltan {resultado.ListadoNoExistentes.Count}.txt";
+                        detalles.Mensaje += $"Ficheros que FALTAN: {resultado.ListadoNoExistentes.Count}. Ver Log {logNoExistentes}{Environment.NewLine}";
                         using (StreamWriter sw = new StreamWriter(logNoExistentes, false))
                         {
-                            sw.Write(string.Join(Environment.NewLine, Resultado.ListadoNoExistentes.ToArray()));
+                            sw.Write(string.Join(Environment.NewLine, resultado.ListadoNoExistentes.ToArray()));
                         }
                     }
-                    if (Resultado.ListadoSobrantes.Length > 0)
+                    if (resultado.ListadoSobrantes.Length > 0)
                     {
                         if (!Directory.Exists(CARPETA_LOGS))
                             Directory.CreateDirectory(CARPETA_LOGS);
-                        string logSobran = $"{CARPETA_LOGS}\\{nombreOperador} - Sobran {Resultado.ListadoSobrantes.Length}.txt";
-                        detalles.Mensaje += $"Ficheros que SOBRAN: {Resultado.ListadoSobrantes.Length}. Ver Log {logSobran}{Environment.NewLine}";
+                        string logSobran = $"{CARPETA_LOGS}\\{nombreOperador} - Sobran {resultado.ListadoSobrantes.Length}.txt";
+                        detalles.Mensaje += $"Ficheros que SOBRAN: {resultado.ListadoSobrantes.Length}. Ver Log {logSobran}{Environment.NewLine}";
                         using (StreamWriter sw = new StreamWriter(logSobran, false))
                         {
-                            sw.Write(string.Join(Environment.NewLine, Resultado.ListadoSobrantes));
+                            sw.Write(string.Join(Environment.NewLine, resultado.ListadoSobrantes));
                         }
                         // Writes one ROBOCOPY /MOV line per surplus file, keeping its subfolder
                         // path relative to carpetaMail under ELIMINADOS. For example,
@@ -151,7 +151,7 @@ namespace Herramienta_Soporte.Requisitos.Documentacion
                         string bat = $"{CARPETA_LOGS}\\Mover {nombreOperador}.bat";
                         using (StreamWriter sw = new StreamWriter(bat, false))
                         {
-                            foreach (string fichero in Resultado.ListadoSobrantes)
+                            foreach (string fichero in resultado.ListadoSobrantes)
                                 sw.WriteLine($"ROBOCOPY \"{Path.GetDirectoryName(fichero)}\" \"ELIMINADOS\\{Path.GetDirectoryName(fichero.Substring(carpetaMail.Length))}\" \"{Path.GetFileName(fichero)}\" /MOV");
                         }
                     }
@@ -174,21 +174,19 @@ namespace Herramienta_Soporte.Requisitos.Documentacion
         {
             string carpetaAdjuntosEmail = Modelo.Configuracion.ConfigFicheros.directorio(0, Modelo.Configuracion.ConfigFicheros.tipoDirectorio.AdjuntosCorreo);
 
-            ResultadoLimpieza Resultado = new ResultadoLimpieza();
+            ResultadoLimpieza resultado = new ResultadoLimpieza();
             Dictionary<string, string> ficherosSobran = new Dictionary<string, string>();
             // Matching ignores case through lower-cased keys. Two listed files that differ only in
             // case make Add throw, and the caller reports that as ERROR.
             foreach (string carpeta in ficherosCarpeta)
                 ficherosSobran.Add(carpeta.ToLower(), carpeta);
 
-            Resultado.ListadoNoExistentes = new List<string>();
+            resultado.ListadoNoExistentes = new List<string>();
             foreach (DataRow rwAdjunto in ficherosBD.Rows)
             {
-                int total = ficherosBD.Rows.Count;
-
                 string rutaCompleta = Modelo.Configuracion.ConfigFicheros.PathCombine(carpetaAdjuntosEmail, $"{rwAdjunto["ruta"]}", true);
                 if (!File.Exists(rutaCompleta))
-                    Resultado.ListadoNoExistentes.Add(rutaCompleta);
+                    resultado.ListadoNoExistentes.Add(rutaCompleta);
                 else
                 {
                     string keySobran = rutaCompleta.ToLower();
@@ -199,10 +197,10 @@ namespace Herramienta_Soporte.Requisitos.Documentacion
                 }
             }
 
-            Resultado.ListadoSobrantes = new string[ficherosSobran.Count];
-            ficherosSobran.Values.CopyTo(Resultado.ListadoSobrantes, 0);
+            resultado.ListadoSobrantes = new string[ficherosSobran.Count];
+            ficherosSobran.Values.CopyTo(resultado.ListadoSobrantes, 0);
 
-            return Resultado;
+            return resultado;
         }
     }
 }

@@ -305,9 +305,9 @@ ORDER BY SchemaName, TableName";
             RequisitoDetalles detalle = new RequisitoDetalles("Claves Primarias Tabla");
             var tabla = ConexionSql.lectura(ObtenerConfiguracion.ConnectionString(), CONSULTA_CLAVES);
             detalle.Detalle += "advAboCom:" + Environment.NewLine;
-            foreach (var fila in tabla.Rows)
+            foreach (DataRow fila in tabla.Rows)
             {
-                var nombre = ((DataRow)fila)["tablename"].ToString();
+                var nombre = fila["tablename"].ToString();
                 // Table names are compared in lowercase against lists that are themselves
                 // lowercase. Any new exception must be added in lowercase.
                 if(!listaSinClaveComun.Contains(nombre.ToLower())) {
@@ -319,9 +319,9 @@ ORDER BY SchemaName, TableName";
             foreach(var empresa in ConexionBD.ObtenerListaEmpresasInt()) {
                 tabla = ConexionSql.lectura(ObtenerConfiguracion.ConnectionString(empresa), CONSULTA_CLAVES);
                 detalle.Detalle += "advAboUsu" +empresa+ ":" + Environment.NewLine;
-                foreach (var fila in tabla.Rows)
+                foreach (DataRow fila in tabla.Rows)
                 {
-                    var nombre = ((DataRow)fila)["tablename"].ToString();
+                    var nombre = fila["tablename"].ToString();
                     // A company table containing "cueconta" anywhere in its name is skipped, not
                     // only the per-year tables.
                     if(nombre.ToLower().Contains("cueconta"))

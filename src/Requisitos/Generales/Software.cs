@@ -114,10 +114,10 @@ namespace Herramienta_Soporte.Requisitos.Generales
                 // error.
                 detalles.Resultado = Resultado.ADVERTENCIA;
                 detalles.Mensaje = "La Versión de MS Office no cumple los requisitos mínimos de MN";
-                detalles.Detalle = "Versión: " + versText.ToString();
+                detalles.Detalle = "Versión: " + versText;
             }
             else
-                detalles.Detalle = "Versión: " + versText.ToString();
+                detalles.Detalle = "Versión: " + versText;
 
             return detalles;
         }
